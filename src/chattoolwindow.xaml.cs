@@ -57,6 +57,7 @@ namespace Solredex.CC.ChatWindow
         private int currentPage; //当前页
         private Timer timer_Action; //窗口抖动定时器
         private int ShadowCounter; //抖动次数
+        private double shadowLeft, shadowTop; //抖动前的位置
         public DispatcherTimer m_EventShakeTimer; //发送抖动间隔定时器
         public DispatcherTimer m_PrompTimer; //提示信息定时器
         public Dictionary<string, FileTransferManager> m_FileTransferManager; //文件传送管理
@@ -405,7 +406,7 @@ namespace Solredex.CC.ChatWindow
                     openFileDialog.FilterIndex = 0;
                     openFileDialog.RestoreDirectory = true;
                     openFileDialog.Multiselect = true;
-                    if (openFileDialog.ShowDialog() == DialogResult.OK)
+                    if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         ShowFileTransmissionControl(openFileDialog.FileNames.ToList());
                     }
@@ -509,7 +510,7 @@ namespace Solredex.CC.ChatWindow
                         Save.Title = "另存为";
                         Save.Filter = string.Format("{0}文件|*{0}", findItem.Value.m_FileTransferModel.FileSuffix);
                         Save.FileName = findItem.Value.m_FileTransferModel.FileName;
-                        if (Save.ShowDialog() == DialogResult.OK)
+                        if (Save.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
                             con.Visibility = Visibility.Collapsed;
                             // The output stream is attached before the accept message (0x41) is
@@ -717,8 +718,8 @@ namespace Solredex.CC.ChatWindow
         private void bnt_Jump_Click(object sender, RoutedEventArgs e)
         {
             int index = DigitalConvert.ToInt(textBox_goto.Text.Trim(), 0);
-            // Numbers above totalPage are ignored. Text that does not parse becomes 0.
-            if (index < 0 || index - 1 > totalPage - 1)
+            // Numbers above totalPage are ignored, and so is 0 (text that does not parse becomes 0).
+            if (index < 1 || index - 1 > totalPage - 1)
             {
                 return;
             }
@@ -748,10 +749,9 @@ namespace Solredex.CC.ChatWindow
                 {
                     return;
                 }
-                // Removing a child while enumerating is only allowed because the loop breaks right
-                // after. As a result, only one transfer is stopped and notified (0x40) before the
-                // window closes.
-                foreach (FrameworkElement item in spanel_filelist.Children)
+                // The loop walks a copy of the children, so every transfer is stopped and notified
+                // (0x40) and its item removed before the window closes.
+                foreach (FrameworkElement item in spanel_filelist.Children.OfType<FrameworkElement>().ToList())
                 {
                     if (item is FileInfoControl)
                     {
@@ -764,7 +764,6 @@ namespace Solredex.CC.ChatWindow
                             findItem.Value.Stop();
                             m_FileTransferManager.Remove(findItem.Key);
                             spanel_filelist.Children.Remove(item);
-                            break;
                         }
                     }
                 }
@@ -961,16 +960,22 @@ namespace Solredex.CC.ChatWindow
          ************************************/
         private void WindowShadowAction()
         {
-            // The position is rounded to whole pixels and then restored at the end of the same
-            // call. Each call is a brief jump back to the starting place.
+            // Even calls move the window away and odd calls put it back where it was, so each jolt
+            // shows for one tick and the window ends where it started after the six calls.
+            if (ShadowCounter % 2 == 1)
+            {
+                this.Left = shadowLeft;
+                this.Top = shadowTop;
+                return;
+            }
+            shadowLeft = this.Left;
+            shadowTop = this.Top;
             int left = DigitalConvert.ToInt(this.Left, 0);
             int top = DigitalConvert.ToInt(this.Top, 0);
             Random rValue = new Random();
             // The offset is 0 to 19 pixels right and down.
             this.Left = left + rValue.Next(20);
             this.Top = top + rValue.Next(20);
-            this.Left = left;
-            this.Top = top;
         }
 
         /// <summary>
