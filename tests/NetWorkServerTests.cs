@@ -1,0 +1,57 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Threading.Tasks;
+using Solredex.CC.ChatService;
+using Xunit;
+
+namespace Solredex.CC.Tests
+{
+    public class NetWorkServerTests
+    {
+        [Fact]
+        public async Task PacketsArriveWholeAndInOrder()
+        {
+            NetWorkServer sender = new NetWorkServer(39101);
+            NetWorkServer receiver = new NetWorkServer(39102);
+            BlockingCollection<byte[]> received = new BlockingCollection<byte[]>();
+            receiver.Received += received.Add;
+            sender.Start();
+            receiver.Start();
+            IPEndPoint to = new IPEndPoint(IPAddress.Loopback, 39102);
+            byte[] picture = new byte[5 * 1048576];
+            new System.Random(1).NextBytes(picture);
+
+            sender.Send(new byte[] { 1 }, to);
+            Assert.True(await sender.Send(picture, to));
+            sender.Send(new byte[] { 3, 3 }, to);
+
+            byte[] packet;
+            Assert.True(received.TryTake(out packet, 10000));
+            Assert.Equal(new byte[] { 1 }, packet);
+            Assert.True(received.TryTake(out packet, 10000));
+            Assert.Equal(picture, packet);
+            Assert.True(received.TryTake(out packet, 10000));
+            Assert.Equal(new byte[] { 3, 3 }, packet);
+        }
+
+        [Fact]
+        public async Task SendToNobodyNeitherThrowsNorWaits()
+        {
+            NetWorkServer sender = new NetWorkServer(39103);
+            Stopwatch watch = Stopwatch.StartNew();
+            var result = sender.Send(new byte[] { 1 }, new IPEndPoint(IPAddress.Loopback, 39104));
+            Assert.True(watch.ElapsedMilliseconds < 500);
+            Assert.False(await result);
+            // 对方上线后，下一个包照常送达
+            NetWorkServer receiver = new NetWorkServer(39104);
+            BlockingCollection<byte[]> received = new BlockingCollection<byte[]>();
+            receiver.Received += received.Add;
+            receiver.Start();
+            Assert.True(await sender.Send(new byte[] { 2 }, new IPEndPoint(IPAddress.Loopback, 39104)));
+            byte[] packet;
+            Assert.True(received.TryTake(out packet, 10000));
+            Assert.Equal(new byte[] { 2 }, packet);
+        }
+    }
+}
