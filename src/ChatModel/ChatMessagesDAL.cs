@@ -16,8 +16,13 @@ namespace Solredex.CC.ChatModel
         public ChatMessagesDAL(string dbFile)
         {
             m_ConnectionString = new SqliteConnectionStringBuilder { DataSource = dbFile }.ToString();
-            Execute("CREATE TABLE IF NOT EXISTS ChatMessage (ID INTEGER PRIMARY KEY AUTOINCREMENT, "
-                + "Account INTEGER NOT NULL, SendTime TEXT NOT NULL, Message BLOB NOT NULL)", null);
+            using (SqliteConnection connection = Open())
+            {
+                SqliteCommand command = connection.CreateCommand();
+                command.CommandText = "CREATE TABLE IF NOT EXISTS ChatMessage (ID INTEGER PRIMARY KEY AUTOINCREMENT, "
+                    + "Account INTEGER NOT NULL, SendTime TEXT NOT NULL, Message BLOB NOT NULL)";
+                command.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -25,7 +30,15 @@ namespace Solredex.CC.ChatModel
         /// </summary>
         public void Add(ChatMessageModel message)
         {
-            Execute("INSERT INTO ChatMessage (Account, SendTime, Message) VALUES (@Account, @SendTime, @Message)", message);
+            using (SqliteConnection connection = Open())
+            {
+                SqliteCommand command = connection.CreateCommand();
+                command.CommandText = "INSERT INTO ChatMessage (Account, SendTime, Message) VALUES (@Account, @SendTime, @Message)";
+                command.Parameters.AddWithValue("@Account", message.Account);
+                command.Parameters.AddWithValue("@SendTime", message.SendTime);
+                command.Parameters.AddWithValue("@Message", message.Message);
+                command.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -34,9 +47,8 @@ namespace Solredex.CC.ChatModel
         public List<ChatMessageModel> GetMesCountPage(int page, int pageSize, uint account)
         {
             List<ChatMessageModel> list = new List<ChatMessageModel>();
-            using (SqliteConnection connection = new SqliteConnection(m_ConnectionString))
+            using (SqliteConnection connection = Open())
             {
-                connection.Open();
                 SqliteCommand command = connection.CreateCommand();
                 command.CommandText = "SELECT Account, SendTime, Message, "
                     + "(SELECT COUNT(*) FROM ChatMessage WHERE Account = @Account) FROM ChatMessage "
@@ -62,23 +74,13 @@ namespace Solredex.CC.ChatModel
         }
 
         /// <summary>
-        /// 执行一条语句，message 不为 null 时作为参数
+        /// 打开数据库连接
         /// </summary>
-        private void Execute(string sql, ChatMessageModel message)
+        private SqliteConnection Open()
         {
-            using (SqliteConnection connection = new SqliteConnection(m_ConnectionString))
-            {
-                connection.Open();
-                SqliteCommand command = connection.CreateCommand();
-                command.CommandText = sql;
-                if (message != null)
-                {
-                    command.Parameters.AddWithValue("@Account", message.Account);
-                    command.Parameters.AddWithValue("@SendTime", message.SendTime);
-                    command.Parameters.AddWithValue("@Message", message.Message);
-                }
-                command.ExecuteNonQuery();
-            }
+            SqliteConnection connection = new SqliteConnection(m_ConnectionString);
+            connection.Open();
+            return connection;
         }
     }
 }
