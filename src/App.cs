@@ -72,6 +72,15 @@ namespace Solredex.CC
         }
 
         /// <summary>
+        /// 退出：先发完已排队的数据包（如关闭窗体时的取消通知）
+        /// </summary>
+        protected override void OnExit(ExitEventArgs e)
+        {
+            AppStaticData.NetWorkServer.Close();
+            base.OnExit(e);
+        }
+
+        /// <summary>
         /// 把收到的数据包按命令交给对方的聊天窗体
         /// </summary>
         private void Receive(byte[] packet)

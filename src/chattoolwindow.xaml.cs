@@ -58,6 +58,7 @@ namespace Solredex.CC.ChatWindow
         private Timer timer_Action; //窗口抖动定时器
         private int ShadowCounter; //抖动次数
         private double shadowLeft, shadowTop; //抖动前的位置
+        private bool shadowMoved; //窗口已移开
         public DispatcherTimer m_EventShakeTimer; //发送抖动间隔定时器
         public DispatcherTimer m_PrompTimer; //提示信息定时器
         public Dictionary<string, FileTransferManager> m_FileTransferManager; //文件传送管理
@@ -960,16 +961,18 @@ namespace Solredex.CC.ChatWindow
          ************************************/
         private void WindowShadowAction()
         {
-            // Even calls move the window away and odd calls put it back where it was, so each jolt
-            // shows for one tick and the window ends where it started after the six calls.
-            if (ShadowCounter % 2 == 1)
+            // A call moves the window away and the next call puts it back where it was, so each
+            // jolt shows for one tick and the window ends where it started after the six calls.
+            if (shadowMoved)
             {
                 this.Left = shadowLeft;
                 this.Top = shadowTop;
+                shadowMoved = false;
                 return;
             }
             shadowLeft = this.Left;
             shadowTop = this.Top;
+            shadowMoved = true;
             int left = DigitalConvert.ToInt(this.Left, 0);
             int top = DigitalConvert.ToInt(this.Top, 0);
             Random rValue = new Random();

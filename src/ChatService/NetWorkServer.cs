@@ -16,6 +16,7 @@ namespace Solredex.CC.ChatService
     {
         private TcpListener m_Listener; //监听
         private Dictionary<IPEndPoint, BlockingCollection<Tuple<byte[], TaskCompletionSource<bool>>>> m_SendQueues; //每个对方地址的发送队列
+        private List<Thread> m_SendThreads = new List<Thread>(); //发送线程
 
         /// <summary>
         /// 收到一个完整的数据包（在接收线程上，同一连接的包按发送顺序）
@@ -52,12 +53,32 @@ namespace Solredex.CC.ChatService
                 {
                     queue = new BlockingCollection<Tuple<byte[], TaskCompletionSource<bool>>>();
                     m_SendQueues.Add(to, queue);
-                    new Thread(() => SendQueue(queue, to)) { IsBackground = true }.Start();
+                    Thread thread = new Thread(() => SendQueue(queue, to)) { IsBackground = true };
+                    m_SendThreads.Add(thread);
+                    thread.Start();
                 }
             }
             TaskCompletionSource<bool> result = new TaskCompletionSource<bool>();
             queue.Add(Tuple.Create(packet, result));
             return result.Task;
+        }
+
+        /// <summary>
+        /// 关闭：不再排队，已排队的包发完（每个地址最多等5秒）
+        /// </summary>
+        public void Close()
+        {
+            lock (m_SendQueues)
+            {
+                foreach (BlockingCollection<Tuple<byte[], TaskCompletionSource<bool>>> queue in m_SendQueues.Values)
+                {
+                    queue.CompleteAdding();
+                }
+            }
+            foreach (Thread thread in m_SendThreads)
+            {
+                thread.Join(5000);
+            }
         }
 
         /// <summary>
@@ -70,6 +91,12 @@ namespace Solredex.CC.ChatService
             {
                 try
                 {
+                    // 对方关闭了连接（可读而没有数据）时重新连接，否则这个包会丢失
+                    if (client != null && client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0)
+                    {
+                        client.Close();
+                        client = null;
+                    }
                     if (client == null)
                     {
                         client = new TcpClient(to.AddressFamily);

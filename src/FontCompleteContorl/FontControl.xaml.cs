@@ -21,7 +21,9 @@ namespace Solredex.CC.FontCompleteContorl
         {
             InitializeComponent();
             m_Editor = editor;
-            cmb_FontFamily.ItemsSource = Fonts.SystemFontFamilies.Select(f => f.Source).OrderBy(s => s).ToList();
+            // 发送的字体是 System.Drawing.Font，所以只列出它能用常规样式创建的字体
+            cmb_FontFamily.ItemsSource = System.Drawing.FontFamily.Families
+                .Where(f => f.IsStyleAvailable(System.Drawing.FontStyle.Regular)).Select(f => f.Name).ToList();
             cmb_FontFamily.SelectedItem = editor.FontFamily.Source;
             cmb_FontSize.ItemsSource = new double[] { 9, 10, 11, 12, 14, 16, 18, 20, 24, 28, 36 };
             cmb_FontSize.SelectedItem = editor.FontSize;

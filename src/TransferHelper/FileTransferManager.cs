@@ -120,7 +120,7 @@ namespace Solredex.CC.TransferHelper
                 }
                 Thread.Sleep(100);
             }
-            using (FileStream stream = new FileStream(m_FileTransferModel.FilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (FileStream stream = new FileStream(m_FileTransferModel.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 TransferInfo block;
                 while ((block = Read(stream)) != null)
