@@ -1,6 +1,9 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Solredex.CC.ChatService;
 using Xunit;
@@ -52,6 +55,29 @@ namespace Solredex.CC.Tests
             byte[] packet;
             Assert.True(received.TryTake(out packet, 10000));
             Assert.Equal(new byte[] { 2 }, packet);
+        }
+
+        [Fact]
+        public async Task PacketAfterTheContactRestartsIsNotLost()
+        {
+            NetWorkServer sender = new NetWorkServer(39105);
+            TcpListener contact = new TcpListener(IPAddress.Loopback, 39106);
+            contact.Start();
+            IPEndPoint to = new IPEndPoint(IPAddress.Loopback, 39106);
+            Assert.True(await sender.Send(new byte[] { 1 }, to));
+            using (TcpClient first = contact.AcceptTcpClient())
+            {
+                Assert.Equal(1, new BinaryReader(first.GetStream()).ReadInt32());
+            }
+            // 对方关闭了连接（程序重新启动），下一个包要走新的连接
+            Thread.Sleep(200);
+            var result = sender.Send(new byte[] { 2 }, to);
+            Task<TcpClient> second = contact.AcceptTcpClientAsync();
+            Assert.Same(second, await Task.WhenAny(second, Task.Delay(5000)));
+            BinaryReader reader = new BinaryReader((await second).GetStream());
+            Assert.Equal(1, reader.ReadInt32());
+            Assert.Equal(2, reader.ReadByte());
+            Assert.True(await result);
         }
     }
 }
