@@ -76,7 +76,7 @@ namespace Solredex.CC
         /// </summary>
         protected override void OnExit(ExitEventArgs e)
         {
-            AppStaticData.NetWorkServer.Close();
+            AppStaticData.NetWorkServer.Flush();
             base.OnExit(e);
         }
 

@@ -26,8 +26,11 @@ namespace Solredex.CC.Tests
             new System.Random(1).NextBytes(picture);
 
             sender.Send(new byte[] { 1 }, to);
-            Assert.True(await sender.Send(picture, to));
-            sender.Send(new byte[] { 3, 3 }, to);
+            sender.Send(picture, to);
+            Task<bool> last = sender.Send(new byte[] { 3, 3 }, to);
+            // 退出前等待：已排队的包都已发出
+            sender.Flush();
+            Assert.True(last.IsCompleted && await last);
 
             byte[] packet;
             Assert.True(received.TryTake(out packet, 10000));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -16,7 +17,7 @@ namespace Solredex.CC.ChatService
     {
         private TcpListener m_Listener; //监听
         private Dictionary<IPEndPoint, BlockingCollection<Tuple<byte[], TaskCompletionSource<bool>>>> m_SendQueues; //每个对方地址的发送队列
-        private List<Thread> m_SendThreads = new List<Thread>(); //发送线程
+        private Dictionary<IPEndPoint, Task<bool>> m_LastSends = new Dictionary<IPEndPoint, Task<bool>>(); //每个对方地址最后排队的包
 
         /// <summary>
         /// 收到一个完整的数据包（在接收线程上，同一连接的包按发送顺序）
@@ -53,32 +54,26 @@ namespace Solredex.CC.ChatService
                 {
                     queue = new BlockingCollection<Tuple<byte[], TaskCompletionSource<bool>>>();
                     m_SendQueues.Add(to, queue);
-                    Thread thread = new Thread(() => SendQueue(queue, to)) { IsBackground = true };
-                    m_SendThreads.Add(thread);
-                    thread.Start();
+                    new Thread(() => SendQueue(queue, to)) { IsBackground = true }.Start();
                 }
+                TaskCompletionSource<bool> result = new TaskCompletionSource<bool>();
+                queue.Add(Tuple.Create(packet, result));
+                m_LastSends[to] = result.Task;
+                return result.Task;
             }
-            TaskCompletionSource<bool> result = new TaskCompletionSource<bool>();
-            queue.Add(Tuple.Create(packet, result));
-            return result.Task;
         }
 
         /// <summary>
-        /// 关闭：不再排队，已排队的包发完（每个地址最多等5秒）
+        /// 等待已排队的包发完（最多5秒），用于程序退出前
         /// </summary>
-        public void Close()
+        public void Flush()
         {
+            Task[] sends;
             lock (m_SendQueues)
             {
-                foreach (BlockingCollection<Tuple<byte[], TaskCompletionSource<bool>>> queue in m_SendQueues.Values)
-                {
-                    queue.CompleteAdding();
-                }
+                sends = m_LastSends.Values.ToArray();
             }
-            foreach (Thread thread in m_SendThreads)
-            {
-                thread.Join(5000);
-            }
+            Task.WaitAll(sends, 5000);
         }
 
         /// <summary>
