@@ -25,12 +25,12 @@ namespace Solredex.CC.Tests
             byte[] picture = new byte[5 * 1048576];
             new System.Random(1).NextBytes(picture);
 
-            sender.Send(new byte[] { 1 }, to);
-            sender.Send(picture, to);
+            Task<bool> first = sender.Send(new byte[] { 1 }, to);
+            Task<bool> second = sender.Send(picture, to);
             Task<bool> last = sender.Send(new byte[] { 3, 3 }, to);
             // 退出前等待：已排队的包都已发出
             sender.Flush();
-            Assert.True(last.IsCompleted && await last);
+            Assert.True(last.IsCompleted && await first && await second && await last);
 
             byte[] packet;
             Assert.True(received.TryTake(out packet, 10000));
