@@ -513,11 +513,12 @@ namespace Solredex.CC.ChatWindow
                         Save.FileName = findItem.Value.m_FileTransferModel.FileName;
                         if (Save.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
-                            con.Visibility = Visibility.Collapsed;
                             // The output stream is attached before the accept message (0x41) is
                             // sent, so incoming data has somewhere to be written. The Save button
-                            // is hidden so the file is accepted only once.
+                            // is hidden once the file opens, so the file is accepted only once and
+                            // a place that cannot be written can be picked again.
                             FileStream fileStream = new FileStream(Save.FileName, FileMode.Create, FileAccess.Write);
+                            con.Visibility = Visibility.Collapsed;
                             findItem.Value.m_FileStream = fileStream;
                             SendTransfer.SendiMRequestInfo(0x41, model, findItem.Value.m_FileTransferModel);
                         }
@@ -917,11 +918,15 @@ namespace Solredex.CC.ChatWindow
                 }
                 this.WindowState = System.Windows.WindowState.Normal;
                 // This is a System.Timers.Timer, so Elapsed runs off the UI thread and must go
-                // through the dispatcher. Each 50 ms tick moves the window once.
-                timer_Action = new Timer();
-                timer_Action.Interval = 50;
-                timer_Action.Elapsed += timer_Action_Elapsed;
-                timer_Action.Start();
+                // through the dispatcher. Each 50 ms tick moves the window once. A shake that
+                // comes while one is still running joins it, so one timer moves the window.
+                if (timer_Action == null || !timer_Action.Enabled)
+                {
+                    timer_Action = new Timer();
+                    timer_Action.Interval = 50;
+                    timer_Action.Elapsed += timer_Action_Elapsed;
+                    timer_Action.Start();
+                }
             }
             catch (Exception)
             {
@@ -1060,10 +1065,12 @@ namespace Solredex.CC.ChatWindow
         /// <param name="id"></param>
         public void SetIsSendStatus(string id)
         {
-            // The id must already be in m_FileTransferManager. Otherwise the default pair has a
-            // null Value and the next line throws.
+            // An id that is no longer in m_FileTransferManager (cancelled here) changes nothing.
             var findItem = m_FileTransferManager.FirstOrDefault(m => m.Key == id);
-            findItem.Value.m_FileTransferModel.IsSend = true;
+            if (findItem.Value != null)
+            {
+                findItem.Value.m_FileTransferModel.IsSend = true;
+            }
         }
     }
 }
