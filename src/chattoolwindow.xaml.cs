@@ -60,7 +60,7 @@ namespace Solredex.CC.ChatWindow
         private double shadowLeft, shadowTop; //抖动前的位置
         private bool shadowMoved; //窗口已移开
         public DispatcherTimer m_EventShakeTimer; //发送抖动间隔定时器
-        public DispatcherTimer m_PrompTimer; //提示信息定时器
+        public DispatcherTimer m_PromptTimer; //提示信息定时器
         public Dictionary<string, FileTransferManager> m_FileTransferManager; //文件传送管理
 
         /// <summary>
@@ -163,9 +163,9 @@ namespace Solredex.CC.ChatWindow
             m_EventShakeTimer.Tick += ShakeTimer_OnTick;
             m_EventShakeTimer.Interval = TimeSpan.FromSeconds(30);
 
-            m_PrompTimer = new DispatcherTimer();
-            m_PrompTimer.Tick += m_PrompTimer_Tick;
-            m_PrompTimer.Interval = TimeSpan.FromSeconds(3);
+            m_PromptTimer = new DispatcherTimer();
+            m_PromptTimer.Tick += m_PromptTimer_Tick;
+            m_PromptTimer.Interval = TimeSpan.FromSeconds(3);
             //聊天记录数据库
             chatMesDal = new ChatMessagesDAL(string.Format("{0}\\msg.db", Application.Current.Properties["DataBasePath"]));
             rtf_EditText.Document.LineHeight = 1;
@@ -185,20 +185,20 @@ namespace Solredex.CC.ChatWindow
             rtf_EditText.Focus();
         }
 
-        void m_PrompTimer_Tick(object sender, EventArgs e)
+        void m_PromptTimer_Tick(object sender, EventArgs e)
         {
             txt_Prompt.Visibility = Visibility.Hidden;
-            m_PrompTimer.Stop();
+            m_PromptTimer.Stop();
         }
-        private void Promp(string txt)
+        private void Prompt(string txt)
         {
             txt_Prompt.Text = txt;
             txt_Prompt.Visibility = Visibility.Visible;
             // A running timer is not restarted, so a new prompt shown during an active 3-second
             // window disappears when that window ends.
-            if (!m_PrompTimer.IsEnabled)
+            if (!m_PromptTimer.IsEnabled)
             {
-                m_PrompTimer.Start();
+                m_PromptTimer.Start();
             }
         }
 
@@ -216,14 +216,14 @@ namespace Solredex.CC.ChatWindow
             // shown instead.
             if (rtf_EditText.Document.Blocks.Count == 0 && trange.Text.Trim().Length <= 0)
             {
-                Promp("请输入要发送的内容。");
+                Prompt("请输入要发送的内容。");
                 return;
             }
             // Messages whose trimmed text is 500 characters or more are refused. The user is asked
             // to split them.
             if (trange.Text.Trim().Length >= 500)
             {
-                Promp("您发送的信息内容太长，请分段发送。");
+                Prompt("您发送的信息内容太长，请分段发送。");
                 return;
             }
             // The local echo is added even when the contact has no address, in which case nothing
@@ -334,7 +334,7 @@ namespace Solredex.CC.ChatWindow
                 // first tick stops it.
                 if (m_EventShakeTimer.IsEnabled)
                 {
-                    Promp("我累了，您先抖会！");
+                    Prompt("我累了，您先抖会！");
                     return;
                 }
                 AccountInfoModel m = DataContext as AccountInfoModel;
@@ -342,7 +342,7 @@ namespace Solredex.CC.ChatWindow
                 if (m.ActiveState == -1 || m.ActiveState == ActiveStates.OffLine
                     || m.ActiveState == ActiveStates.Hidden)
                 {
-                    Promp("用户不在线或隐身，您不能发送窗口抖动");
+                    Prompt("用户不在线或隐身，您不能发送窗口抖动");
                     return;
                 }
                 lock (AppStaticData.CurrentUserInfo)
@@ -351,7 +351,7 @@ namespace Solredex.CC.ChatWindow
                         AppStaticData.CurrentUserInfo.RealName));
                 }
                 m_EventShakeTimer.Start();
-                InserChatMessage(string.Format("您对{0}发送了抖动窗口", m.RealName));
+                InsertChatMessage(string.Format("您对{0}发送了抖动窗口", m.RealName));
                 // Passing null shakes this window without adding the received-message text.
                 WindowShake(null);
             }
@@ -383,7 +383,7 @@ namespace Solredex.CC.ChatWindow
                     long size = 5 * 1048576;
                     if (pinfo.Length > size)
                     {
-                        Promp("图片文件大小超过5M，请选择传送文件方式发送！");
+                        Prompt("图片文件大小超过5M，请选择传送文件方式发送！");
                         return;
                     }
                     ChatWindowHelper.SelectImageInRichTextBox(rtf_EditText, pinfo);
@@ -448,7 +448,7 @@ namespace Solredex.CC.ChatWindow
             if (model.IpAddress == null || model.ActiveState == -1 || model.ActiveState == ActiveStates.OffLine
                  || model.ActiveState == ActiveStates.Hidden)
             {
-                Promp("对方不在线，无法传送文件！");
+                Prompt("对方不在线，无法传送文件！");
                 return;
             }
             // A path already in the transfer list is skipped, so dropping the same file twice
@@ -463,7 +463,7 @@ namespace Solredex.CC.ChatWindow
                     // remaining files in this batch are not offered.
                     if (fileTransferMode.m_FileTransferModel == null)
                     {
-                        Promp("文件为空，无法发送。");
+                        Prompt("文件为空，无法发送。");
                         break;
                     }
                     FileInfoControl fileItem = new FileInfoControl();
@@ -1026,7 +1026,7 @@ namespace Solredex.CC.ChatWindow
                                 findItem.Value.m_TransferInfoList.RemoveAll(
                                     delegate(TransferInfo M) { return M.Transfer.Id == ID; });
                                 spanel_filelist.Children.Remove(item);
-                                InserChatMessage(string.Format("{0} {1}", findItem.Value.m_FileTransferModel.FileName, PromptMessage));
+                                InsertChatMessage(string.Format("{0} {1}", findItem.Value.m_FileTransferModel.FileName, PromptMessage));
                                 m_FileTransferManager.Remove(findItem.Key);
                                 //判断是否要关闭面板
                                 FileRecordClose();
@@ -1044,7 +1044,7 @@ namespace Solredex.CC.ChatWindow
         /// 显示消息提示
         /// </summary>
         /// <param name="message"></param>
-        public void InserChatMessage(string message)
+        public void InsertChatMessage(string message)
         {
             try
             {
