@@ -56,9 +56,9 @@ namespace Solredex.CC.ChatWindow
         private int totalPage; //总页数
         private int currentPage; //当前页
         private Timer timer_Action; //窗口抖动定时器
-        private int ShadowCounter; //抖动次数
-        private double shadowLeft, shadowTop; //抖动前的位置
-        private bool shadowMoved; //窗口已移开
+        private int ShakeCounter; //抖动次数
+        private double shakeLeft, shakeTop; //抖动前的位置
+        private bool shakeMoved; //窗口已移开
         public DispatcherTimer m_EventShakeTimer; //发送抖动间隔定时器
         public DispatcherTimer m_PromptTimer; //提示信息定时器
         public Dictionary<string, FileTransferManager> m_FileTransferManager; //文件传送管理
@@ -935,27 +935,27 @@ namespace Solredex.CC.ChatWindow
 
         void timer_Action_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            // ShadowCounter runs 0 through 5, giving six jolts over about 300 ms. It is then reset
+            // ShakeCounter runs 0 through 5, giving six jolts over about 300 ms. It is then reset
             // to 0 so the next shake starts fresh.
-            if (ShadowCounter <= 5)
+            if (ShakeCounter <= 5)
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background,
-                    new DELEGATE_SHADOW(WindowShadowAction));
-                ++ShadowCounter;
+                    new DELEGATE_SHAKE(WindowShakeAction));
+                ++ShakeCounter;
             }
             else
             {
-                ShadowCounter = 0;
+                ShakeCounter = 0;
                 timer_Action.Stop();
                 timer_Action.Dispose();
             }
         }
 
         /// <summary>
-        /// This delegate is used to marshal WindowShadowAction onto the dispatcher from the timer
+        /// This delegate is used to marshal WindowShakeAction onto the dispatcher from the timer
         /// thread.
         /// </summary>
-        private delegate void DELEGATE_SHADOW();
+        private delegate void DELEGATE_SHAKE();
 
 
         /************************************
@@ -964,20 +964,20 @@ namespace Solredex.CC.ChatWindow
          *变化就可以了(在一定范围内，否则就超出了屏幕范围了)，我
          *们可以通过定时器（Timer）来控制窗体属性的改变。
          ************************************/
-        private void WindowShadowAction()
+        private void WindowShakeAction()
         {
             // A call moves the window away and the next call puts it back where it was, so each
             // jolt shows for one tick and the window ends where it started after the six calls.
-            if (shadowMoved)
+            if (shakeMoved)
             {
-                this.Left = shadowLeft;
-                this.Top = shadowTop;
-                shadowMoved = false;
+                this.Left = shakeLeft;
+                this.Top = shakeTop;
+                shakeMoved = false;
                 return;
             }
-            shadowLeft = this.Left;
-            shadowTop = this.Top;
-            shadowMoved = true;
+            shakeLeft = this.Left;
+            shakeTop = this.Top;
+            shakeMoved = true;
             int left = DigitalConvert.ToInt(this.Left, 0);
             int top = DigitalConvert.ToInt(this.Top, 0);
             Random rValue = new Random();
