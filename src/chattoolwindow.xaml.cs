@@ -627,11 +627,11 @@ namespace Solredex.CC.ChatWindow
                 return;
             }
             // Page numbers run backwards from the newest messages. currentPage 0 is the newest
-            // page, and the box shows totalPage - currentPage. For example, SunCount 65 with
+            // page, and the box shows totalPage - currentPage. For example, SumCount 65 with
             // pageSize 30 gives totalPage 3, so currentPage 0 is shown as page 3 and currentPage 2
             // as page 1.
-            totalPage = (list[0].SunCount % pageSize == 0) ? 
-                list[0].SunCount / pageSize : (list[0].SunCount / pageSize) + 1;
+            totalPage = (list[0].SumCount % pageSize == 0) ? 
+                list[0].SumCount / pageSize : (list[0].SumCount / pageSize) + 1;
             // The query returns newest first within a page. Reversing puts the oldest at the top,
             // so ScrollToEnd lands on the latest message.
             list.Reverse();

@@ -27,14 +27,14 @@ namespace Solredex.CC.Tests
 
             var newest = dal.GetMesCountPage(0, 30, 1002);
             Assert.Equal(Enumerable.Range(35, 30).Reverse().Select(i => (byte)i), newest.Select(m => m.Message[0]));
-            Assert.All(newest, m => Assert.Equal(65, m.SunCount));
+            Assert.All(newest, m => Assert.Equal(65, m.SumCount));
             Assert.Equal(start.AddMinutes(64), newest[0].SendTime);
             Assert.Equal(Enumerable.Range(5, 30).Reverse().Select(i => (byte)i), dal.GetMesCountPage(1, 30, 1002).Select(m => m.Message[0]));
             Assert.Equal(new byte[] { 4, 3, 2, 1, 0 }, dal.GetMesCountPage(2, 30, 1002).Select(m => m.Message[0]));
             Assert.Empty(dal.GetMesCountPage(3, 30, 1002));
             var other = dal.GetMesCountPage(0, 30, 1003);
             Assert.Equal(7, other.Count);
-            Assert.All(other, m => Assert.Equal(7, m.SunCount));
+            Assert.All(other, m => Assert.Equal(7, m.SumCount));
         }
     }
 }

@@ -22,6 +22,6 @@ namespace Solredex.CC.ChatModel
         /// <summary>
         /// 该聊天对象的记录总数（查询时填写）
         /// </summary>
-        public int SunCount { get; set; }
+        public int SumCount { get; set; }
     }
 }

@@ -65,7 +65,7 @@ namespace Solredex.CC.ChatModel
                             Account = (uint)reader.GetInt64(0),
                             SendTime = reader.GetDateTime(1),
                             Message = (byte[])reader[2],
-                            SunCount = reader.GetInt32(3)
+                            SumCount = reader.GetInt32(3)
                         });
                     }
                 }
