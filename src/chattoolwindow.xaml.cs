@@ -347,7 +347,7 @@ namespace Solredex.CC.ChatWindow
                 }
                 lock (AppStaticData.CurrentUserInfo)
                 {
-                    SendTransfer.SendiMRequestInfo(0x38, m, string.Format("{0}给您发送了抖动窗口",
+                    SendTransfer.SendIMRequestInfo(0x38, m, string.Format("{0}给您发送了抖动窗口",
                         AppStaticData.CurrentUserInfo.RealName));
                 }
                 m_EventShakeTimer.Start();
@@ -476,7 +476,7 @@ namespace Solredex.CC.ChatWindow
                     spanel_filelist.Children.Add(fileItem);
                     // The offer (0x39) goes to the contact before the transfer starts. The entry
                     // is keyed by model ID, which the cancel button's Tag must match.
-                    SendTransfer.SendiMRequestInfo(0x39, model, fileTransferMode.m_FileTransferModel);
+                    SendTransfer.SendIMRequestInfo(0x39, model, fileTransferMode.m_FileTransferModel);
                     m_FileTransferManager.Add(fileTransferMode.m_FileTransferModel.ID, fileTransferMode);
                     fileTransferMode.Start();
                 }
@@ -520,7 +520,7 @@ namespace Solredex.CC.ChatWindow
                             FileStream fileStream = new FileStream(Save.FileName, FileMode.Create, FileAccess.Write);
                             con.Visibility = Visibility.Collapsed;
                             findItem.Value.m_FileStream = fileStream;
-                            SendTransfer.SendiMRequestInfo(0x41, model, findItem.Value.m_FileTransferModel);
+                            SendTransfer.SendIMRequestInfo(0x41, model, findItem.Value.m_FileTransferModel);
                         }
                     }
                 }
@@ -762,7 +762,7 @@ namespace Solredex.CC.ChatWindow
                         k.Key == DigitalConvert.ToString(fileItem.bnt_Canceled.Tag, ""));
                         if (findItem.Value != null)
                         {
-                            SendTransfer.SendiMRequestInfo(0x40, m, findItem.Value.m_FileTransferModel);
+                            SendTransfer.SendIMRequestInfo(0x40, m, findItem.Value.m_FileTransferModel);
                             findItem.Value.Stop();
                             m_FileTransferManager.Remove(findItem.Key);
                             spanel_filelist.Children.Remove(item);
@@ -991,7 +991,7 @@ namespace Solredex.CC.ChatWindow
         /// </summary>
         /// <param name="ID"></param>
         /// <param name="PromptMessage"></param>
-        public void CloseFileList(string ID, string PromptMessage, bool isSendiMRequest = false)
+        public void CloseFileList(string ID, string PromptMessage, bool isSendIMRequest = false)
         {
             try
             {
@@ -1011,9 +1011,9 @@ namespace Solredex.CC.ChatWindow
                             {
                                 // The cancel notice (0x40) goes to the contact only for a local
                                 // cancel. When the contact cancelled, no notice is sent back.
-                                if (isSendiMRequest)
+                                if (isSendIMRequest)
                                 {
-                                    SendTransfer.SendiMRequestInfo(0x40, m, findItem.Value.m_FileTransferModel);
+                                    SendTransfer.SendIMRequestInfo(0x40, m, findItem.Value.m_FileTransferModel);
                                 }
                                 // The receive stream is closed and cleared before Stop, so the
                                 // partial file is released.

@@ -100,7 +100,7 @@ namespace Solredex.CC.ChatHelper
                     writer.Write(name);
                     writer.Write(picture.Length);
                     writer.Write(picture);
-                    SendTransfer.SendiMRequestInfo(0x43, 0u, to, ms.ToArray());
+                    SendTransfer.SendIMRequestInfo(0x43, 0u, to, ms.ToArray());
                 }
             });
         }

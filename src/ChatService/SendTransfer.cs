@@ -19,23 +19,23 @@ namespace Solredex.CC.ChatService
         /// <summary>
         /// 发送带文字的命令（如 0x38 窗口抖动）
         /// </summary>
-        public static void SendiMRequestInfo(byte command, AccountInfoModel to, string text)
+        public static void SendIMRequestInfo(byte command, AccountInfoModel to, string text)
         {
-            SendiMRequestInfo(command, to.UserIdentity, to.IpAddress, Encoding.Unicode.GetBytes(text));
+            SendIMRequestInfo(command, to.UserIdentity, to.IpAddress, Encoding.Unicode.GetBytes(text));
         }
 
         /// <summary>
         /// 发送文件传送命令（0x39 文件信息，0x40 取消，0x41 同意）
         /// </summary>
-        public static void SendiMRequestInfo(byte command, AccountInfoModel to, FileTransferModel file)
+        public static void SendIMRequestInfo(byte command, AccountInfoModel to, FileTransferModel file)
         {
-            SendiMRequestInfo(command, to.UserIdentity, to.IpAddress, file.ToArray());
+            SendIMRequestInfo(command, to.UserIdentity, to.IpAddress, file.ToArray());
         }
 
         /// <summary>
         /// 以当前用户的名义把命令和内容发到对方地址，返回发送结果
         /// </summary>
-        public static Task<bool> SendiMRequestInfo(byte command, uint toIdentity, IPEndPoint to, byte[] message)
+        public static Task<bool> SendIMRequestInfo(byte command, uint toIdentity, IPEndPoint to, byte[] message)
         {
             IMRequest imRequest = new IMRequest(Protocols.Version.V_0001, AppStaticData.Sequence, command);
             lock (AppStaticData.CurrentUserInfo)

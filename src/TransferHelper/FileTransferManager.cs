@@ -125,7 +125,7 @@ namespace Solredex.CC.TransferHelper
                 TransferInfo block;
                 while ((block = Read(stream)) != null)
                 {
-                    if (!SendTransfer.SendiMRequestInfo(0x42, 0u, m_FileTransferModel.RemotePoint, block.ToArray()).Result)
+                    if (!SendTransfer.SendIMRequestInfo(0x42, 0u, m_FileTransferModel.RemotePoint, block.ToArray()).Result)
                     {
                         return;
                     }
