@@ -458,27 +458,27 @@ namespace Solredex.CC.ChatWindow
                 var findItem = m_FileTransferManager.FirstOrDefault(m => m.Value.m_FileTransferModel.FilePath == item);
                 if (findItem.Value == null)
                 {
-                    FileTransferManager fileTransferMode = new FileTransferManager(item);
+                    FileTransferManager fileTransferManager = new FileTransferManager(item);
                     // A null model means the file cannot be sent. The loop breaks, so the
                     // remaining files in this batch are not offered.
-                    if (fileTransferMode.m_FileTransferModel == null)
+                    if (fileTransferManager.m_FileTransferModel == null)
                     {
                         Prompt("文件为空，无法发送。");
                         break;
                     }
                     FileInfoControl fileItem = new FileInfoControl();
                     fileItem.HorizontalAlignment = HorizontalAlignment.Center;
-                    fileItem.InsertFileShow(fileTransferMode.m_FileTransferModel);
+                    fileItem.InsertFileShow(fileTransferManager.m_FileTransferModel);
                     fileItem.bnt_Save.Visibility = Visibility.Collapsed;
                     fileItem.bnt_Canceled.Click += new RoutedEventHandler(bnt_Canceled_Click);
-                    fileTransferMode.m_FileTransferModel.RemotePoint = model.IpAddress;
-                    fileItem.bnt_Canceled.Tag = fileTransferMode.m_FileTransferModel.ID;
+                    fileTransferManager.m_FileTransferModel.RemotePoint = model.IpAddress;
+                    fileItem.bnt_Canceled.Tag = fileTransferManager.m_FileTransferModel.ID;
                     spanel_filelist.Children.Add(fileItem);
                     // The offer (0x39) goes to the contact before the transfer starts. The entry
                     // is keyed by model ID, which the cancel button's Tag must match.
-                    SendTransfer.SendIMRequestInfo(0x39, model, fileTransferMode.m_FileTransferModel);
-                    m_FileTransferManager.Add(fileTransferMode.m_FileTransferModel.ID, fileTransferMode);
-                    fileTransferMode.Start();
+                    SendTransfer.SendIMRequestInfo(0x39, model, fileTransferManager.m_FileTransferModel);
+                    m_FileTransferManager.Add(fileTransferManager.m_FileTransferModel.ID, fileTransferManager);
+                    fileTransferManager.Start();
                 }
             }
             FileRecord();
