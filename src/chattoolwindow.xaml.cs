@@ -39,7 +39,6 @@ using System.IO;
 using System.Linq;
 using Solredex.CC.MainModel;
 using Solredex.CC.TextBoxContorl;
-using System.ComponentModel;
 using System.Collections.Concurrent;
 
 namespace Solredex.CC.ChatWindow
@@ -106,9 +105,7 @@ namespace Solredex.CC.ChatWindow
                                 FontFamily = new FontFamily(value.FontStyle.Name),
                                 Foreground = new SolidColorBrush(Color.FromArgb(value.FontColor.A, value.FontColor.R,
                                 value.FontColor.G, value.FontColor.B)),
-                                FontWeight = value.FontStyle.Bold ? (FontWeight)TypeDescriptor.GetConverter(typeof(FontWeight))
-                                .ConvertFromString("Bold") : (FontWeight)TypeDescriptor.GetConverter(typeof(FontWeight))
-                                .ConvertFromString("Normal"),
+                                FontWeight = value.FontStyle.Bold ? FontWeights.Bold : FontWeights.Normal,
                                 FontStyle = value.FontStyle.Italic ? FontStyles.Italic : FontStyles.Normal,
                                 TextDecorations = value.FontStyle.Underline ? TextDecorations.Underline : null,
                                 Text = match.Groups[0].Value
@@ -145,8 +142,8 @@ namespace Solredex.CC.ChatWindow
             };
             // Limiting the size to the primary work area keeps a maximized window from covering
             // the taskbar.
-            this.MaxWidth = (double)Screen.PrimaryScreen.WorkingArea.Width;
-            this.MaxHeight = (double)Screen.PrimaryScreen.WorkingArea.Height;
+            this.MaxWidth = Screen.PrimaryScreen.WorkingArea.Width;
+            this.MaxHeight = Screen.PrimaryScreen.WorkingArea.Height;
             bnt_Minimize.Click += new RoutedEventHandler(bnt_Minimize_Click);
             bnt_Maximize.Click += new RoutedEventHandler(bnt_Maximize_Click);
             Closed += new EventHandler(ChatToolWindow_Closed);
@@ -261,10 +258,10 @@ namespace Solredex.CC.ChatWindow
                 imRequest.FontStyle = new Font(rtf_EditText.FontFamily.Source,
                     (float)rtf_EditText.FontSize, fontStyle, GraphicsUnit.Point);
                 imRequest.FontColor = System.Drawing.Color.FromArgb(
-                    (int)((SolidColorBrush)rtf_EditText.Foreground).Color.A,
-                    (int)((SolidColorBrush)rtf_EditText.Foreground).Color.R,
-                    (int)((SolidColorBrush)rtf_EditText.Foreground).Color.G,
-                    (int)((SolidColorBrush)rtf_EditText.Foreground).Color.B);
+                    ((SolidColorBrush)rtf_EditText.Foreground).Color.A,
+                    ((SolidColorBrush)rtf_EditText.Foreground).Color.R,
+                    ((SolidColorBrush)rtf_EditText.Foreground).Color.G,
+                    ((SolidColorBrush)rtf_EditText.Foreground).Color.B);
                 // The body is serialized with the contact's address passed in. Images are encoded
                 // as the <pic|.../> tags that ShowMessage parses.
                 string strMessage = ChatWindowHelper
@@ -682,9 +679,7 @@ namespace Solredex.CC.ChatWindow
                         FontFamily = new FontFamily(imRequest.FontStyle.Name),
                         Foreground = new SolidColorBrush(Color.FromArgb(imRequest.FontColor.A, imRequest.FontColor.R,
                         imRequest.FontColor.G, imRequest.FontColor.B)),
-                        FontWeight = imRequest.FontStyle.Bold ? (FontWeight)TypeDescriptor.GetConverter(typeof(FontWeight))
-                        .ConvertFromString("Bold") : (FontWeight)TypeDescriptor.GetConverter(typeof(FontWeight))
-                        .ConvertFromString("Normal"),
+                        FontWeight = imRequest.FontStyle.Bold ? FontWeights.Bold : FontWeights.Normal,
                         FontStyle = imRequest.FontStyle.Italic ? FontStyles.Italic : FontStyles.Normal,
                         TextDecorations = imRequest.FontStyle.Underline ? TextDecorations.Underline : null,
                         Text = imRequest.Encode.GetString(imRequest.Message),
